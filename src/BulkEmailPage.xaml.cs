@@ -18,7 +18,6 @@ using System.Windows.Media.Animation;
 using System.Windows.Threading;
 using EmailValidatorApp.DataAccess;
 using EmailValidatorApp.Models;
-using EmailValidatorApp.Repositories.Api;
 using EmailValidatorApp.Services;
 using static EmailValidatorApp.Services.EmailValidationService;
 

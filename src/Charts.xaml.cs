@@ -4,7 +4,6 @@ using LiveCharts;
 using System.Linq;
 using LiveCharts.Wpf;
 using LiveCharts.Defaults;
-using LiveCharts.Helpers;
 using System.Threading.Tasks; 
 using EmailValidatorApp.Models;
 using EmailValidatorApp.DataAccess;
