@@ -18,8 +18,9 @@ namespace EmailValidatorApp.Services
     {
         private readonly ApiKeyProvider _apiKeyProvider;
 
-        // Base URL for the email validation API
-        private readonly string _apiBaseUrl = "https://api.ValidEmail.net";
+        // Base URL for the email validation API. EMAIL_API_BASE_URL, when set, points every call
+        // elsewhere, such as the stand-in in stubs/ValidationApi.
+        private readonly string _apiBaseUrl = Environment.GetEnvironmentVariable("EMAIL_API_BASE_URL") ?? "https://api.ValidEmail.net";
 
         public EmailValidationService(ApiKeyProvider apiKeyProvider)
         {
@@ -248,7 +249,7 @@ namespace EmailValidatorApp.Services
 
             try
             {
-                string statusUrl = "https://api.validemail.net/v1/bulk/status?id=" + jobId + "&key=" + apiKey;
+                string statusUrl = _apiBaseUrl + "/v1/bulk/status?id=" + jobId + "&key=" + apiKey;
                 using (var client = new HttpClient())
                 {
                     var responseContent = await client.GetStringAsync(statusUrl);
@@ -270,7 +271,7 @@ namespace EmailValidatorApp.Services
             {
                 using (var client = new HttpClient())
                 {
-                    var response = await client.GetAsync("https://api.validemail.net/v1/bulk/balance?key=" + apiKey);
+                    var response = await client.GetAsync(_apiBaseUrl + "/v1/bulk/balance?key=" + apiKey);
                     if (!response.IsSuccessStatusCode)
                         return null;
 
