@@ -1,4 +1,5 @@
 using System.Windows;
+using EmailValidatorApp.DataAccess;
 
 namespace EmailValidatorApp
 {
@@ -10,8 +11,16 @@ namespace EmailValidatorApp
         public MainWindow()
         {
             InitializeComponent();
-            // The pages use their NavigationService, so they are always hosted by this Frame.
-            MainFrame.Navigate(new HomePage());
+            // The pages use their NavigationService, so they are always hosted by this Frame. Every
+            // validation needs a stored key, so a new user starts on the API Keys page.
+            if (DatabaseHelper.HasApiKeys())
+            {
+                MainFrame.Navigate(new HomePage());
+            }
+            else
+            {
+                MainFrame.Navigate(new ApiKeysPage());
+            }
         }
 
         // Each button opens a new instance of its page.
@@ -28,5 +37,7 @@ namespace EmailValidatorApp
         private void Settings_Click(object sender, RoutedEventArgs e) => MainFrame.Navigate(new SettingsPage());
 
         private void ContactUs_Click(object sender, RoutedEventArgs e) => MainFrame.Navigate(new ContactUsPage());
+
+        private void ApiKeys_Click(object sender, RoutedEventArgs e) => MainFrame.Navigate(new ApiKeysPage());
     }
 }

@@ -481,6 +481,16 @@ namespace EmailValidatorApp.DataAccess
 
                 new SqliteCommand(createApiKeysTable, connection).ExecuteNonQuery();
 
+                // RemainingTokens is not in the table above, so it is added when missing, which
+                // also brings an existing database up to date.
+                var findColumn = new SqliteCommand("SELECT COUNT(*) FROM pragma_table_info(@table) WHERE name = @column", connection);
+                findColumn.Parameters.AddWithValue("@table", "ApiKeys");
+                findColumn.Parameters.AddWithValue("@column", "RemainingTokens");
+                if (Convert.ToInt32(findColumn.ExecuteScalar()) == 0)
+                {
+                    new SqliteCommand("ALTER TABLE ApiKeys ADD COLUMN RemainingTokens INTEGER NOT NULL DEFAULT 0", connection).ExecuteNonQuery();
+                }
+
             }
         }
         /// <summary>
@@ -713,6 +723,11 @@ namespace EmailValidatorApp.DataAccess
                 cmd.Parameters.AddWithValue("@key", apiKey);
                 cmd.Parameters.AddWithValue("@isDefault", isDefault ? 1 : 0);
                 cmd.ExecuteNonQuery();
+
+                // The balance goes onto the row just inserted.
+                var balanceCmd = new SqliteCommand("UPDATE ApiKeys SET RemainingTokens = @balance WHERE Id = last_insert_rowid()", con);
+                balanceCmd.Parameters.AddWithValue("@balance", balance);
+                balanceCmd.ExecuteNonQuery();
             }
         }
 
@@ -731,8 +746,9 @@ namespace EmailValidatorApp.DataAccess
                     {
                         Id = reader.GetInt32(0),
                         ApiKey = reader.GetString(1),
-                        RemainingTokens = reader.GetInt32(2),
-                        IsDefault = reader.GetBoolean(3)
+                        // RemainingTokens was added after IsDefault, so it is the last column.
+                        RemainingTokens = reader.GetInt32(3),
+                        IsDefault = reader.GetBoolean(2)
                     });
                 }
             }
