@@ -222,11 +222,10 @@ namespace EmailValidatorApp
                 // Refresh the JobStatus DataGrid
                 JobGrid.ItemsSource = null; // Clear the binding
                 // Items.Clear is only allowed while ItemsSource is null; with a source bound it
-                // throws. The local jobs below hides the field, so the field list and the search
-                // view keep the old rows until a search keystroke rebinds them.
+                // throws. The jobs are loaded into the field, so the search filters this list.
                 JobGrid.Items.Clear(); // Clear any items in the grid
                                        // Force DataGrid refresh by resetting the ItemsSource
-                var jobs = DatabaseHelper.LoadBulkJobsFromDatabase();
+                jobs = DatabaseHelper.LoadBulkJobsFromDatabase();
 
                 // Convert the list to an ObservableCollection<BulkJobModel>
                 JobGrid.ItemsSource = new ObservableCollection<BulkJobModel>(jobs);
@@ -316,8 +315,9 @@ namespace EmailValidatorApp
 
 
         /// <summary>
-        /// Reads the chosen file as plain text lines with one address per line, after trimming.
-        /// Both lists are cleared first so repeated submits don't accumulate.
+        /// Reads a .csv as plain text lines with one address per line, after trimming, and an .xlsx
+        /// through LoadEmailsFromFile. Both lists are cleared first so repeated submits don't
+        /// accumulate.
         /// </summary>
         private async void Submit_Click(object sender, RoutedEventArgs e)
         {
@@ -345,10 +345,12 @@ namespace EmailValidatorApp
                 validEmails.Clear();
                 invalidEmails.Clear();
 
-                var lines = File.ReadLines(filePath);
-                // The first line is always treated as a header and skipped, even if it holds an
-                // address, so a one-line file yields no addresses.
-                bool firstLineSkipped = false;
+                // LoadEmailsFromFile has dropped a workbook's header cell already.
+                bool isWorkbook = Path.GetExtension(filePath).ToLower() == ".xlsx";
+                var lines = isWorkbook ? LoadEmailsFromFile(filePath) : File.ReadLines(filePath);
+                // The first line of a .csv is always treated as a header and skipped, even if it
+                // holds an address, so a one-line file yields no addresses.
+                bool firstLineSkipped = isWorkbook;
 
                 foreach (var line in lines)
                 {
@@ -398,11 +400,13 @@ namespace EmailValidatorApp
             invalidEmails.Clear();
         }
         /// <summary>
-        /// Deletes the rows highlighted in the grid, not the rows whose checkbox is ticked.
+        /// Deletes the rows whose checkbox is ticked together with the rows highlighted in the grid.
         /// </summary>
         private async void DeleteBulkList_Click(object sender, RoutedEventArgs e)
         {
-            var selectedJobs = JobGrid.SelectedItems.Cast<BulkJobModel>().ToList();
+            var selectedJobs = JobGrid.SelectedItems.Cast<BulkJobModel>()
+                .Union(JobGrid.Items.OfType<BulkJobModel>().Where(j => j.IsSelected))
+                .ToList();
 
             if (!selectedJobs.Any())
             {
@@ -893,7 +897,7 @@ namespace EmailValidatorApp
         /// </summary>
         private void RefreshJobGrid()
         {
-            var jobs = DatabaseHelper.LoadBulkJobsFromDatabase();
+            jobs = DatabaseHelper.LoadBulkJobsFromDatabase();
             JobGrid.ItemsSource = jobs;
         }
         /// <summary>

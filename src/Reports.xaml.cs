@@ -95,6 +95,8 @@ namespace EmailValidatorApp
                     return;
                 }
 
+                // Every picked job's rows are gathered here, one job after another.
+                var exportRows = new List<EmailValidationResponse>();
                 foreach (var jobId in selectedJobIds)
                 {
                     dataToExport = DatabaseHelper.LoadValidationResultsFromDb(jobId);
@@ -128,7 +130,9 @@ namespace EmailValidatorApp
                             return;
                         }
                     }
+                    exportRows.AddRange(dataToExport);
                 }
+                dataToExport = exportRows;
             }
             else if (selectedItem == "Date Range")
             {

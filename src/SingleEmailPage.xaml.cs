@@ -80,8 +80,9 @@ namespace EmailValidatorApp
                     return;
                 }
             }
-            catch (FormatException)
+            catch (Exception ex) when (ex is FormatException || ex is ArgumentException)
             {
+                // MailAddress throws ArgumentException for an empty address.
                 MessageBox.Show("Invalid email format. Please correct it before validating.", "Validation Error", MessageBoxButton.OK, MessageBoxImage.Warning);
                 HideLoader();
                 return;
@@ -121,9 +122,9 @@ namespace EmailValidatorApp
 
             var responseMessage = await service.GetRawResponseAsync(email);
 
-            // A null response, or one whose text contains "BadRequest", is treated as a failure
-            // and shown raw.
-            if (responseMessage != null && !responseMessage.Contains("BadRequest"))
+            // A null response, or any "ERROR::" text from the service, is treated as a failure and
+            // shown raw.
+            if (responseMessage != null && !responseMessage.StartsWith("ERROR::"))
             {
                 // The raw response is saved before deserializing, so it is stored even when
                 // parsing yields nothing.
@@ -451,7 +452,7 @@ namespace EmailValidatorApp
                     case "Mx Record":
                         ResultDataGrid.Columns.Add(new DataGridTextColumn
                         {
-                            Header = "MX Record",
+                            Header = "Mx Record",
                             Binding = new System.Windows.Data.Binding("MXRecord")
                         });
                         break;

@@ -60,8 +60,9 @@ namespace EmailValidatorApp.Services
         // ------------------
         private static List<Dictionary<string, string>> FetchDataDynamic<T>(ExportOptions options, List<T> dataList)
         {
-            // Builds one dictionary per item, keyed by public property name. Null values become
-            // empty strings, and a List property exports as its type name through ToString.
+            // Builds one dictionary per item, keyed by public property name. Null and empty values
+            // become the options' NullValuePlaceholder (empty when it is null), and a List
+            // property exports as its type name through ToString.
             var result = new List<Dictionary<string, string>>();
 
             // T is an email job based model, like EmailValidationResponse.
@@ -72,8 +73,8 @@ namespace EmailValidatorApp.Services
                 PropertyInfo[] properties = typeof(T).GetProperties();
                 foreach (var prop in properties)
                 {
-                    string value = prop.GetValue(item)?.ToString() ?? string.Empty;
-                    dict[prop.Name] = value;
+                    string value = prop.GetValue(item)?.ToString();
+                    dict[prop.Name] = string.IsNullOrEmpty(value) ? options.NullValuePlaceholder ?? string.Empty : value;
                 }
 
                 result.Add(dict);

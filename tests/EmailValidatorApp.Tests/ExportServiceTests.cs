@@ -37,6 +37,20 @@ namespace EmailValidatorApp.Tests
         }
 
         [Fact]
+        public void NullAndEmptyValuesComeOutAsTheNullValuePlaceholder()
+        {
+            ExportService.GenerateReport(new ExportOptions
+            {
+                ExportFormat = "CSV",
+                Separator = ",",
+                NullValuePlaceholder = "NULL",
+                OutputToClipboard = true
+            }, new List<EmailValidationResponse> { new EmailValidationResponse { Email = "ann@gmail.com", Reason = "", Score = "0" } });
+
+            Assert.Equal("NULL,0,ann@gmail.com,NULL,NULL,NULL,NULL,NULL,NULL,NULL,NULL,NULL,NULL,NULL,NULL" + System.Environment.NewLine, System.Windows.Clipboard.Text);
+        }
+
+        [Fact]
         public void CsvReportGoesToClipboardWithoutHeadersWhenAsked()
         {
             ExportService.GenerateReport(new ExportOptions
