@@ -13,8 +13,8 @@ namespace EmailValidatorApp.Tests
         [Fact]
         public async Task KeysAreStoredWithTheirBalanceAndOneIsTheDefault()
         {
-            var service = new EmailValidationService(new ApiKeyProvider(AppStorage.ConnectionString));
             var provider = new ApiKeyProvider(AppStorage.ConnectionString);
+            var service = new EmailValidationService(provider);
             Assert.False(DatabaseHelper.HasApiKeys());
 
             // As the API Keys page adds a key: its balance from the service, the first one default.

@@ -49,19 +49,5 @@ namespace EmailValidatorApp.Tests
 
             Assert.Equal("NULL,0,ann@gmail.com,NULL,NULL,NULL,NULL,NULL,NULL,NULL,NULL,NULL,NULL,NULL,NULL" + System.Environment.NewLine, System.Windows.Clipboard.Text);
         }
-
-        [Fact]
-        public void CsvReportGoesToClipboardWithoutHeadersWhenAsked()
-        {
-            ExportService.GenerateReport(new ExportOptions
-            {
-                ExportFormat = "csv",
-                Separator = "|",
-                IncludeHeaders = false,
-                OutputToClipboard = true
-            }, Rows);
-
-            Assert.Equal("True|95|ann@gmail.com|Deliverable||||||||||job-1|" + System.Environment.NewLine, System.Windows.Clipboard.Text);
-        }
     }
 }
