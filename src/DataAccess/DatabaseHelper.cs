@@ -3,6 +3,7 @@ using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;
 using System.Data;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Security.Principal;
@@ -133,6 +134,12 @@ namespace EmailValidatorApp.DataAccess
                 // writes, so CreatedOn values sort chronologically as text.
                 cmd.Parameters.AddWithValue("@CreatedOn", DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss"));
 
+                // The provider rejects a null value, so the nulls above are stored as NULL.
+                foreach (SqliteParameter parameter in cmd.Parameters)
+                {
+                    parameter.Value ??= DBNull.Value;
+                }
+
                 cmd.ExecuteNonQuery();
             }
         }
@@ -252,9 +259,10 @@ namespace EmailValidatorApp.DataAccess
                             // IsValid is recomputed from Score rather than taken from the
                             // response: a score of 80 or more gives "True", so "80" is True and
                             // "79.9" is False. A null or unparsable score counts as 0 and gives
-                            // "False". Parsing uses the current culture.
+                            // "False". Parsing uses the invariant culture, as the service writes
+                            // scores with a decimal point.
                             double scoreValue = 0;
-                            double.TryParse(result.Score, out scoreValue);
+                            double.TryParse(result.Score, NumberStyles.Float, CultureInfo.InvariantCulture, out scoreValue);
                             string calculatedIsValid = scoreValue >= 80.0 ? "True" : "False";
 
                             // Set params

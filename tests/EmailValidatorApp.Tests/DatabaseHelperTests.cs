@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Threading.Tasks;
 using EmailValidatorApp.DataAccess;
@@ -72,12 +73,22 @@ namespace EmailValidatorApp.Tests
             DatabaseHelper.SaveBulkJobToDatabase("Leads", new BulkEmailResponse { Id = "job-2", Message = "Queued" }, 1);
             DatabaseHelper.UpdateJobStatusInDatabase("job-1", CompletedStatus, 3, 3);
             DatabaseHelper.UpdateJobStatusInDatabase("job-2", "Processing", 0, 1);
-            DatabaseHelper.SaveValidationResultsToDb(new List<EmailValidationResponse>
+            // The scores read the same where the decimal sign is a comma.
+            var culture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+            try
             {
-                new EmailValidationResponse { Email = "ann@gmail.com", Score = "80", State = "Deliverable", IsValid = "False" },
-                new EmailValidationResponse { Email = "bob@gmail.com", Score = "79.9", State = "Deliverable", IsValid = "True" },
-                new EmailValidationResponse { Email = "cy@nowhere.invalid", Score = null, Reason = "no_mx_record" }
-            }, "job-1");
+                DatabaseHelper.SaveValidationResultsToDb(new List<EmailValidationResponse>
+                {
+                    new EmailValidationResponse { Email = "ann@gmail.com", Score = "80", State = "Deliverable", IsValid = "False" },
+                    new EmailValidationResponse { Email = "bob@gmail.com", Score = "79.9", State = "Deliverable", IsValid = "True" },
+                    new EmailValidationResponse { Email = "cy@nowhere.invalid", Score = null, Reason = "no_mx_record" }
+                }, "job-1");
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = culture;
+            }
             DatabaseHelper.SaveValidationResultsToDb(new List<EmailValidationResponse>
             {
                 new EmailValidationResponse { Email = "dee@gmail.com", Score = "95" }

@@ -38,6 +38,12 @@ namespace EmailValidatorApp.Tests
             Assert.Equal("70", saved.Score);
             Assert.Equal("True", saved.Tag);
 
+            // An answer that lacks members is still stored, with those columns empty.
+            DatabaseHelper.SaveResult("{\"Email\":\"ann@example.com\"}");
+            var partial = DatabaseHelper.LoadValidationResultsByDateRange(DateTime.MinValue, DateTime.MaxValue).Last();
+            Assert.Equal("ann@example.com", partial.Email);
+            Assert.Equal("", partial.Score);
+
             var response = await service.ValidateEmailAsync(new EmailValidationRequest { Email = "x@mailinator.com" });
             Assert.Equal("Not Deliverable", response.State);
             Assert.Equal("disposable_email", response.Reason);
