@@ -273,10 +273,17 @@ namespace EmailValidatorApp
                 Filter = "PNG Image (*.png)|*.png"
             };
 
-            if (saveFileDialog.ShowDialog() == true)
+            try
             {
-                SaveChartAsPng(PieChartControl, saveFileDialog.FileName);
-                MessageBox.Show("Chart saved successfully!", "Download", MessageBoxButton.OK, MessageBoxImage.Information);
+                if (saveFileDialog.ShowDialog() == true)
+                {
+                    SaveChartAsPng(PieChartControl, saveFileDialog.FileName);
+                    MessageBox.Show("Chart saved successfully!", "Download", MessageBoxButton.OK, MessageBoxImage.Information);
+                }
+            }
+            catch (Exception ex)
+            {
+                MessageBox.Show($"Error saving chart: {ex.Message}");
             }
         }
         /// <summary>
@@ -444,21 +451,19 @@ namespace EmailValidatorApp
                 .ToList();
 
             // Build point collections:
-            // one series for stem lines: for each reason we add two points (baseline 0 then actual count)
-            var stemPoints = new ChartValues<ObservablePoint>();
+            // one stem line for each reason, of two points (baseline 0 then actual count)
+            var stemPoints = new List<ChartValues<ObservablePoint>>();
             // one series for the markers at count
             var markerPoints = new ChartValues<ObservablePoint>();
 
             var xLabels = new List<string>();
 
-            // Each reason adds two stem points (zero, then the count) and one marker at the count.
-            // The stem list is therefore twice the length of the marker list.
+            // Each reason adds a stem of its own (zero, then the count) and one marker at the
+            // count, so no line joins one stem's top to the next stem's base.
             foreach (var g in groups)
             {
-                // baseline point (0)
-                stemPoints.Add(new ObservablePoint(g.Index, 0));
-                // actual value (top of stem)
-                stemPoints.Add(new ObservablePoint(g.Index, g.Count));
+                // baseline point (0), then actual value (top of stem)
+                stemPoints.Add(new ChartValues<ObservablePoint> { new ObservablePoint(g.Index, 0), new ObservablePoint(g.Index, g.Count) });
 
                 // marker point
                 markerPoints.Add(new ObservablePoint(g.Index, g.Count));
@@ -468,31 +473,32 @@ namespace EmailValidatorApp
             }
 
             // Assign series to the chart
-            LollipopChartControl.Series = new SeriesCollection
-    {
-        // LineSeries used as stem (no markers)
-        new LineSeries
-        {
-            // PointGeometry null hides dots on the stem. Equal min and max diameters on the
-            // scatter series give every marker the same size regardless of value.
-            Title = "Count Stem",
-            Values = stemPoints,
-            PointGeometry = null,             // no markers for the stem line
-            StrokeThickness = 3,
-            Fill = System.Windows.Media.Brushes.Transparent,
-            LineSmoothness = 0                 // straight lines
-        },
+            LollipopChartControl.Series = new SeriesCollection();
+            foreach (var stem in stemPoints)
+            {
+                // LineSeries used as stem (no markers), one for each reason
+                LollipopChartControl.Series.Add(new LineSeries
+                {
+                    // PointGeometry null hides dots on the stem. Equal min and max diameters on
+                    // the scatter series give every marker the same size regardless of value.
+                    Title = "Count Stem",
+                    Values = stem,
+                    PointGeometry = null,             // no markers for the stem line
+                    StrokeThickness = 3,
+                    Fill = System.Windows.Media.Brushes.Transparent,
+                    LineSmoothness = 0                 // straight lines
+                });
+            }
 
-        // ScatterSeries used for markers
-        new ScatterSeries
-        {
-            Title = "Count",
-            Values = markerPoints,
-            MinPointShapeDiameter = 14,
-            MaxPointShapeDiameter = 14,
-            Fill = System.Windows.Media.Brushes.DeepSkyBlue
-        }
-    };
+            // ScatterSeries used for markers
+            LollipopChartControl.Series.Add(new ScatterSeries
+            {
+                Title = "Count",
+                Values = markerPoints,
+                MinPointShapeDiameter = 14,
+                MaxPointShapeDiameter = 14,
+                Fill = System.Windows.Media.Brushes.DeepSkyBlue
+            });
 
             // X-axis configuration (categories)
             LollipopChartControl.AxisX.Clear();
