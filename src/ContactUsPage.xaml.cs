@@ -53,8 +53,7 @@ namespace EmailValidatorApp
                 // Attempt to launch the email client
                 bool launchSuccess = await OpenEmailClientAsync(mailtoUri);
                 
-                // False means either the start failed or the process exited within half a second,
-                // and both lead to the clipboard fallback.
+                // False means the start failed, which leads to the clipboard fallback.
                 if (!launchSuccess)
                 {
                     HandleEmailClientNotFound();
@@ -106,8 +105,7 @@ Best regards,
         }
 
         /// <summary>
-        /// Returns true only if the started process is still running 500 ms later, and any
-        /// exception yields false.
+        /// Returns true once the shell has taken the link, and any exception yields false.
         /// </summary>
         private async Task<bool> OpenEmailClientAsync(string mailtoUri)
         {
@@ -123,10 +121,9 @@ Best regards,
                     // Run the process start in a background task to prevent UI blocking
                     await Task.Run(() => process.Start());
                     
-                    // Give the process a moment to appear if it's going to
-                    await Task.Delay(500);
-                    
-                    return !process.HasExited;
+                    // The shell may hand the link to a client that is already running, so no new
+                    // process, or one that exits at once, still means the mail window opened.
+                    return true;
                 }
             }
             catch

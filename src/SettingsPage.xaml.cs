@@ -79,14 +79,21 @@ namespace EmailValidatorApp
             // A file with this name already on the desktop is overwritten.
             string savePath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Desktop), "Lorralin_BulkEmail_Template.csv");
 
-            using (var client = new System.Net.Http.HttpClient())
+            try
             {
-                // A failed download throws here, before anything is written to disk.
-                var bytes = await client.GetByteArrayAsync(templateUrl);
-                File.WriteAllBytes(savePath, bytes);
-            }
+                using (var client = new System.Net.Http.HttpClient())
+                {
+                    // A failed download throws here, before anything is written to disk.
+                    var bytes = await client.GetByteArrayAsync(templateUrl);
+                    File.WriteAllBytes(savePath, bytes);
+                }
 
-            MessageBox.Show($"Template downloaded to {savePath}");
+                MessageBox.Show($"Template downloaded to {savePath}");
+            }
+            catch (Exception ex)
+            {
+                MessageBox.Show($"Error downloading template: {ex.Message}");
+            }
         }
         
         private void PrivacyPolicy_Click(object sender, RoutedEventArgs e)
