@@ -105,7 +105,17 @@ namespace EmailValidatorApp
                     if (dataToExport == null)
                     {
                         var apiService = new EmailValidationService(new ApiKeyProvider(AppStorage.ConnectionString));
-                        var apiData = await apiService.FetchJobDataFromApiAsync(jobId);
+                        List<EmailValidationResponse> apiData;
+                        try
+                        {
+                            apiData = await apiService.FetchJobDataFromApiAsync(jobId);
+                        }
+                        catch (InvalidOperationException ex)
+                        {
+                            // No default key is stored, so nothing is fetched or written.
+                            MessageBox.Show(ex.Message);
+                            return;
+                        }
                         if (apiData != null && apiData.Any())
                         {
                             var existingKeys = DatabaseHelper.GetExistingResultRecordIds(jobId);
@@ -173,7 +183,23 @@ namespace EmailValidatorApp
                 FilePath = FileRadioButton.IsChecked == true ? FilePathTextBox.Text : null
             };
 
-            ExportService.GenerateReport(options, dataToExport);
+            // With File chosen and no path, nothing would be written.
+            if (options.FilePath != null && string.IsNullOrWhiteSpace(options.FilePath))
+            {
+                MessageBox.Show("Please choose a file to export to.");
+                return;
+            }
+
+            try
+            {
+                ExportService.GenerateReport(options, dataToExport);
+            }
+            catch (Exception ex)
+            {
+                // A locked or unreachable file fails here, and nothing is reported as done.
+                MessageBox.Show("Export failed: " + ex.Message);
+                return;
+            }
 
             MessageBox.Show("Export completed successfully.");
         }
