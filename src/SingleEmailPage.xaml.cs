@@ -208,10 +208,9 @@ namespace EmailValidatorApp
 
                     ApplyUserSelectedColumns(SelectedColumns);
 
-                    // Convert.ToBoolean accepts only "true" or "false" in any case, and null gives
-                    // false; any other text throws. Convert.ToInt32 gives 0 for null and throws on
-                    // non-numeric text.
-                    UpdatePieChart(Convert.ToBoolean(response.IsValid), Convert.ToInt32(response.Score)); // Update the pie chart
+                    // The validity read above is used, and a missing or non-numeric score counts
+                    // as 0, as in the risk logic.
+                    UpdatePieChart(isValid, int.TryParse(response.Score, out int pieScore) ? pieScore : 0); // Update the pie chart
 
                     // 6. Hide loader after all logic and UI updates are done
                     HideLoader();
@@ -394,9 +393,9 @@ namespace EmailValidatorApp
                 var column = ResultDataGrid.Columns[i];
                 string headerName = column.Header.ToString();
 
-                // Only columns whose header is in the list read when the page was built are
-                // removed. Any other column stays.
-                if (UserSelectableColumns.Contains(headerName))
+                // Every column the user can choose is removed, whether or not it was saved when
+                // the page was built. Any other column stays.
+                if (ColumnOptions.Any(option => option.Name == headerName))
                 {
                     ResultDataGrid.Columns.RemoveAt(i); // Remove user-selected column
                 }
