@@ -217,6 +217,8 @@ namespace EmailValidatorApp
                 BulkEmailResponse response = await service.SubmitBulkEmailJobAsync(listName, validEmails);
                 // Save the job to the database
                 DatabaseHelper.SaveBulkJobToDatabase(listName, response, validEmails.Count);
+                // The timer stops once every job is done, so it starts again for the new one.
+                _refreshTimer.Start();
 
                 System.Windows.MessageBox.Show("Bulk validation job submitted successfully.", "Success", MessageBoxButton.OK, MessageBoxImage.Information);
                 // Refresh the JobStatus DataGrid
@@ -315,9 +317,9 @@ namespace EmailValidatorApp
 
 
         /// <summary>
-        /// Reads a .csv as plain text lines with one address per line, after trimming, and an .xlsx
-        /// through LoadEmailsFromFile. Both lists are cleared first so repeated submits don't
-        /// accumulate.
+        /// Reads a .csv as plain text lines with the address in each line's first field, after
+        /// trimming, and an .xlsx through LoadEmailsFromFile. Both lists are cleared first so
+        /// repeated submits don't accumulate.
         /// </summary>
         private async void Submit_Click(object sender, RoutedEventArgs e)
         {
@@ -360,7 +362,8 @@ namespace EmailValidatorApp
                         continue; // Skip the first line
                     }
 
-                    string email = line.Trim();
+                    // A .csv row may hold more columns, and the address is its first field.
+                    string email = line.Split(',')[0].Trim();
                     var validation = ValidateEmailWithReason(email);
                     
 
@@ -693,11 +696,11 @@ namespace EmailValidatorApp
             foreach (var pair in invalidEmails)
             {
                 // Escape commas and quotes if needed
-                string emailEscaped = pair.Key.Contains(",") ? $"\"{pair.Key}\"" : pair.Key;
-                // Values containing a comma are wrapped in quotes so the two-column layout holds.
-                // For example, a reason "Unexpected error: a, b" is written as "\"Unexpected
-                // error: a, b\"".
-                string reasonEscaped = pair.Value.Contains(",") ? $"\"{pair.Value}\"" : pair.Value;
+                string emailEscaped = pair.Key.Contains(",") ? $"\"{pair.Key.Replace("\"", "\"\"")}\"" : pair.Key;
+                // Values containing a comma are wrapped in quotes so the two-column layout holds,
+                // and quotes inside them are doubled. For example, a reason "Unexpected error: a,
+                // b" is written as "\"Unexpected error: a, b\"".
+                string reasonEscaped = pair.Value.Contains(",") ? $"\"{pair.Value.Replace("\"", "\"\"")}\"" : pair.Value;
 
                 outputLines.Add($"{emailEscaped},{reasonEscaped}");
             }
@@ -750,40 +753,48 @@ namespace EmailValidatorApp
         private async void RefreshBulkJobStatus(object sender, EventArgs e)
         {
             ShowLoader();
-            //// Get the latest batches from your DB or API
-            var apiKeyProvider = new ApiKeyProvider(AppStorage.ConnectionString);
-            var service = new EmailValidationService(apiKeyProvider);
-            var jobs = DatabaseHelper.LoadBulkJobsFromDatabase();
-
-            bool allCompleted = true;
-
-            foreach (var job in jobs)
+            try
             {
-                if (job.Status != CompletedStatus)
+                //// Get the latest batches from your DB or API
+                var apiKeyProvider = new ApiKeyProvider(AppStorage.ConnectionString);
+                var service = new EmailValidationService(apiKeyProvider);
+                var jobs = DatabaseHelper.LoadBulkJobsFromDatabase();
+
+                bool allCompleted = true;
+
+                foreach (var job in jobs)
                 {
-                    var jobStatus = await service.GetJobStatusFromApi(job.JobId);
-                    if (jobStatus != null)
+                    if (job.Status != CompletedStatus)
                     {
-                        DatabaseHelper.UpdateJobStatusInDatabase(job.JobId, jobStatus.Message, jobStatus.Processed, jobStatus.Total);
-                        LoadBulkData_RefreshAutomatically(job.JobId);
-                        if (jobStatus.Message != CompletedStatus)
+                        var jobStatus = await service.GetJobStatusFromApi(job.JobId);
+                        if (jobStatus != null)
                         {
-                            allCompleted = false;
+                            DatabaseHelper.UpdateJobStatusInDatabase(job.JobId, jobStatus.Message, jobStatus.Processed, jobStatus.Total);
+                            LoadBulkData_RefreshAutomatically(job.JobId);
+                            if (jobStatus.Message != CompletedStatus)
+                            {
+                                allCompleted = false;
+                            }
                         }
                     }
                 }
-            }
-            // Refresh the DataGrid
-            RefreshJobGrid();
+                // Refresh the DataGrid
+                RefreshJobGrid();
 
-            // Stop the dispatcher timer if all jobs are finished
-            if (allCompleted)
+                // Stop the dispatcher timer if all jobs are finished
+                if (allCompleted)
+                {
+                    _refreshTimer.Stop();
+                }
+            }
+            catch (Exception ex)
             {
-                _refreshTimer.Stop();
+                System.Windows.MessageBox.Show("Error: " + ex.Message, "Exception", MessageBoxButton.OK, MessageBoxImage.Error);
             }
-
-
-            HideLoader();
+            finally
+            {
+                HideLoader();
+            }
         }
         /// <summary>
         /// Timer path. Jobs are polled concurrently, and any failure or unfinished status keeps the
@@ -818,8 +829,13 @@ namespace EmailValidatorApp
 
                                 if (jobStatus.Message == CompletedStatus)
                                 {
+                                    // This body runs on worker threads, so the result grid, the
+                                    // message boxes and the toast are reached on the UI thread.
+                                    Dispatcher.Invoke(() =>
+                                    {
                                         LoadBulkData_RefreshAutomatically(job.JobId);
                                         Toast.NotificationManager.ShowToast("Emailyze", $"Your batch '{job.BulkListName}' has been processed successfully.");
+                                    });
                                 }
                             }
                         }
@@ -901,13 +917,14 @@ namespace EmailValidatorApp
             JobGrid.ItemsSource = jobs;
         }
         /// <summary>
-        /// Loaded can fire again whenever the page is shown again, and each time this builds a new
-        /// timer. From here on, _refreshTimer refers to this fixed one-minute timer, so Stop calls
-        /// and interval updates elsewhere act on it.
+        /// Loaded can fire again whenever the page is shown again, and each time this stops the
+        /// timer before it and builds a new one. From here on, _refreshTimer refers to this fixed
+        /// one-minute timer, so Stop calls and interval updates elsewhere act on it.
         /// </summary>
         private void InitializeAutoRefresh()
         {
             int refreshMinutes = 1; //// DON't CHNAGE 
+            _refreshTimer?.Stop();
 
             _refreshTimer = new DispatcherTimer
             {
