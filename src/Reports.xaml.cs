@@ -184,7 +184,7 @@ namespace EmailValidatorApp
             };
 
             // With File chosen and no path, nothing would be written.
-            if (options.FilePath != null && string.IsNullOrWhiteSpace(options.FilePath))
+            if (FileRadioButton.IsChecked == true && string.IsNullOrWhiteSpace(FilePathTextBox.Text))
             {
                 MessageBox.Show("Please choose a file to export to.");
                 return;
