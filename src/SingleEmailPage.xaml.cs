@@ -26,8 +26,6 @@ namespace EmailValidatorApp
     {
         public ObservableCollection<ColumnOption> ColumnOptions { get; set; }
 
-        private readonly List<string> UserSelectableColumns = DatabaseHelper.GetSelectedColumns();
-
         public SingleEmailPage()
         {
             InitializeComponent();
