@@ -473,12 +473,12 @@ namespace EmailValidatorApp
                 string jobId = selectedJob.JobId;
 
                 // 1. Check if all results processed already
-                int batchCnt = DatabaseHelper.GetProcessedOrTotalRecordsCount(jobId);
+                int batchCnt = DatabaseHelper.GetTotalRecordsCount(jobId);
                 int resultCnt = DatabaseHelper.GetValidationResultCountForJob(jobId);
 
                 List<EmailValidationResponse> results;
 
-                // Cached path: when stored results equal the processed-or-total count and that
+                // Cached path: when stored results equal the job's total record count and that
                 // count is above zero, no API call is made. For example, 500 of 500 stored reads
                 // from the database, 320 of 500 fetches from the API and tops up, and 0 of 0 also
                 // goes to the API.
@@ -497,7 +497,7 @@ namespace EmailValidatorApp
                         return;
                     }
 
-                    var existingKeys = DatabaseHelper.GetExistingResultRecordIds(jobId);
+                    var existingKeys = DatabaseHelper.GetExistingResultEmails(jobId);
                     // Rows whose email is already stored for this job are dropped. This lets
                     // repeated loads and timer-driven fetches add only missing rows instead of
                     // duplicating them.
@@ -530,7 +530,7 @@ namespace EmailValidatorApp
             try
             {
                 // 1. Check if all results processed already
-                int batchCnt = DatabaseHelper.GetProcessedOrTotalRecordsCount(jobId);
+                int batchCnt = DatabaseHelper.GetTotalRecordsCount(jobId);
                 int resultCnt = DatabaseHelper.GetValidationResultCountForJob(jobId);
 
                 // Same completeness check and top-up as LoadBulkData_Click, but nothing is
@@ -547,7 +547,7 @@ namespace EmailValidatorApp
                         return;
                     }
 
-                    var existingKeys = DatabaseHelper.GetExistingResultRecordIds(jobId);
+                    var existingKeys = DatabaseHelper.GetExistingResultEmails(jobId);
                     var newResults = apiResults.Where(r => !existingKeys.Contains(r.Email)).ToList();
 
                     if (newResults.Any())

@@ -118,7 +118,7 @@ namespace EmailValidatorApp
                         }
                         if (apiData != null && apiData.Any())
                         {
-                            var existingKeys = DatabaseHelper.GetExistingResultRecordIds(jobId);
+                            var existingKeys = DatabaseHelper.GetExistingResultEmails(jobId);
                             // Rows whose Email is already stored for the job are skipped, so
                             // fetching again never duplicates cached rows.
                             var newData = apiData.Where(r => !existingKeys.Contains(r.Email)).ToList();

@@ -414,12 +414,11 @@ namespace EmailValidatorApp.DataAccess
             return results;
         }
         /// <summary>
-        /// Returns Email values, not row Ids. Nothing stops duplicates, since the table has no
-        /// unique constraint on Email per job.
+        /// Nothing stops duplicates, since the table has no unique constraint on Email per job.
         /// </summary>
-        public static List<string> GetExistingResultRecordIds(string jobId)
+        public static List<string> GetExistingResultEmails(string jobId)
         {
-            var ids = new List<string>();
+            var emails = new List<string>();
 
             using (var connection = new SqliteConnection(AppStorage.ConnectionString))
             {
@@ -431,13 +430,13 @@ namespace EmailValidatorApp.DataAccess
                     {
                         while (reader.Read())
                         {
-                            ids.Add(reader.GetString(0)); // Still email as unique
+                            emails.Add(reader.GetString(0));
                         }
                     }
                 }
             }
 
-            return ids;
+            return emails;
         }
         public static int GetValidationResultCountForJob(string jobId)
         {
@@ -453,10 +452,9 @@ namespace EmailValidatorApp.DataAccess
         }
 
         /// <summary>
-        /// Reads only TotalRecords. When no job row exists, ExecuteScalar returns null and the
-        /// result is 0.
+        /// When no job row exists, ExecuteScalar returns null and the result is 0.
         /// </summary>
-        public static int GetProcessedOrTotalRecordsCount(string jobId)
+        public static int GetTotalRecordsCount(string jobId)
         {
             using (var connection = new SqliteConnection(AppStorage.ConnectionString))
             {

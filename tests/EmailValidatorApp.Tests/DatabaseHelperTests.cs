@@ -100,7 +100,7 @@ namespace EmailValidatorApp.Tests
             Assert.Equal(new[] { "80", "79.9", "" }, results.Select(r => r.Score));
             Assert.Equal("no_mx_record", results[2].Reason);
             Assert.Equal(3, DatabaseHelper.GetValidationResultCountForJob("job-1"));
-            Assert.Equal(new[] { "ann@gmail.com", "bob@gmail.com", "cy@nowhere.invalid" }, DatabaseHelper.GetExistingResultRecordIds("job-1"));
+            Assert.Equal(new[] { "ann@gmail.com", "bob@gmail.com", "cy@nowhere.invalid" }, DatabaseHelper.GetExistingResultEmails("job-1"));
 
             // A range that starts and ends on the stored times themselves includes every row.
             var times = results.Select(r => DateTime.Parse(r.CreatedOn)).ToList();
