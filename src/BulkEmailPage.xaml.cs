@@ -172,8 +172,6 @@ namespace EmailValidatorApp
                     System.Windows.MessageBox.Show("No valid email addresses found in the file.", "Validation Error", MessageBoxButton.OK, MessageBoxImage.Warning);
                     return;
                 }
-                string jobName = Guid.NewGuid().ToString().Replace("{", "").Replace("}", "");
-
 
                 var apiKeyProvider = new ApiKeyProvider(AppStorage.ConnectionString);
                 string apiKey = apiKeyProvider.GetDefaultApiKeyAsync().Result;

@@ -319,12 +319,10 @@ namespace EmailValidatorApp
                 .Where(r => r != null)
                 .Select(r =>
                 {
-                    // r.Score may be string or int; convert safely
                     int parsed;
-                    // Convert.ToString accepts either a string or a number. A null or non-numeric
-                    // score fails TryParse and is dropped. Out-of-range values are clamped, so 120
-                    // counts as 100 and -5 counts as 0.
-                    if (!int.TryParse(Convert.ToString(r.Score), out parsed))
+                    // A null or non-numeric score fails TryParse and is dropped. Out-of-range
+                    // values are clamped, so 120 counts as 100 and -5 counts as 0.
+                    if (!int.TryParse(r.Score, out parsed))
                         return (int?)null; // invalid score -> exclude
                                            // clamp to 0..100
                     parsed = Math.Max(0, Math.Min(100, parsed));

@@ -82,8 +82,7 @@ namespace EmailValidatorApp.Services
                         response.EnsureSuccessStatusCode();
 
                         // Return the raw JSON
-                        var resultAPI = await response.Content.ReadAsStringAsync();
-                        return resultAPI;
+                        return await response.Content.ReadAsStringAsync();
                     }
                     else
                     {
@@ -109,8 +108,7 @@ namespace EmailValidatorApp.Services
                         // Parts are joined with "::", e.g.
                         // "ERROR::Unauthorized::Unauthorized::Invalid key". A message that itself
                         // contains "::" yields more than four parts.
-                        var resultAPI = $"ERROR::{response.StatusCode}::{response.ReasonPhrase}::{apiAuthError}";
-                        return resultAPI;
+                        return $"ERROR::{response.StatusCode}::{response.ReasonPhrase}::{apiAuthError}";
                     }
                 }
             }
@@ -281,9 +279,7 @@ namespace EmailValidatorApp.Services
 
                     // Parse the JSON response to retrieve the "balance"
                     var jsonDoc = System.Text.Json.JsonDocument.Parse(responseContent);
-                    var balance = jsonDoc.RootElement.GetProperty("balance").GetInt32();
-
-                    return balance;
+                    return jsonDoc.RootElement.GetProperty("balance").GetInt32();
                 }
             }
             catch
