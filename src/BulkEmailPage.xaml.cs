@@ -435,7 +435,7 @@ namespace EmailValidatorApp
                 foreach (var j in jobs) { j.IsSelected = false; }
 
 
-                // 2. Refresh DataGrid
+                // Refresh DataGrid
                 var updatedJobs = DatabaseHelper.LoadBulkJobsFromDatabase();
                 // Clear and AddRange keep the same list instance that the search view was built
                 // on.
@@ -470,7 +470,7 @@ namespace EmailValidatorApp
 
                 string jobId = selectedJob.JobId;
 
-                // 1. Check if all results processed already
+                // Check if all results processed already
                 int batchCnt = DatabaseHelper.GetTotalRecordsCount(jobId);
                 int resultCnt = DatabaseHelper.GetValidationResultCountForJob(jobId);
 
@@ -527,7 +527,7 @@ namespace EmailValidatorApp
         {
             try
             {
-                // 1. Check if all results processed already
+                // Check if all results processed already
                 int batchCnt = DatabaseHelper.GetTotalRecordsCount(jobId);
                 int resultCnt = DatabaseHelper.GetValidationResultCountForJob(jobId);
 

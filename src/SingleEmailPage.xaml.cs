@@ -85,9 +85,7 @@ namespace EmailValidatorApp
                 HideLoader();
                 return;
             }
-            // --- Balance check and modal logic ---
-
-            // 0. Show loader until balance check and validation are complete
+            // Show loader until balance check and validation are complete
             ShowLoader();
 
             // The key is read before the balance check because the balance call takes the key
@@ -96,7 +94,7 @@ namespace EmailValidatorApp
             string apiKey = apiKeyProvider.GetDefaultApiKeyAsync().Result;
             var service = new EmailValidationService(apiKeyProvider);
 
-            // 1. Check balance
+            // Check balance
             int? balance = await service.GetAvailableTokenBalanceAsync(apiKey);
             // A null balance means the balance could not be fetched. Stopping here avoids a
             // validation call that the account may not be able to pay for.
@@ -116,7 +114,7 @@ namespace EmailValidatorApp
             }
 
 
-            // 3. Validate the email
+            // Validate the email
 
             var responseMessage = await service.GetRawResponseAsync(email);
 
@@ -210,7 +208,7 @@ namespace EmailValidatorApp
                     // as 0, as in the risk logic.
                     UpdatePieChart(isValid, int.TryParse(response.Score, out int pieScore) ? pieScore : 0); // Update the pie chart
 
-                    // 6. Hide loader after all logic and UI updates are done
+                    // Hide loader after all logic and UI updates are done
                     HideLoader();
                 }
                 else
