@@ -148,13 +148,13 @@ namespace EmailValidatorApp
                     // Risk logic
                     string deliveryRisk = string.Empty;
                     Brush deliveryRiskColor = Brushes.Gray;
+                    // A missing or non-numeric score counts as 0 and so rates "Risky to send".
+                    // A score of 50 or 80 rates moderate; 81 and above rates good.
+                    int score = int.TryParse(response.Score, out int parsedScore) ? parsedScore : 0;
                     // A risk rating is given only to deliverable addresses. Otherwise the label
                     // stays empty and gray.
                     if (isDeliverable)
                     {
-                        // A missing or non-numeric score counts as 0 and so rates "Risky to send".
-                        // A score of 50 or 80 rates moderate; 81 and above rates good.
-                        int score = int.TryParse(response.Score, out int parsedScore) ? parsedScore : 0;
                         if (score < 50)
                         {
                             deliveryRisk = "Risky to send";
@@ -204,9 +204,8 @@ namespace EmailValidatorApp
 
                     ApplyUserSelectedColumns(SelectedColumns);
 
-                    // The validity read above is used, and a missing or non-numeric score counts
-                    // as 0, as in the risk logic.
-                    UpdatePieChart(isValid, int.TryParse(response.Score, out int pieScore) ? pieScore : 0); // Update the pie chart
+                    // The validity and score read above are used, as in the risk logic.
+                    UpdatePieChart(isValid, score); // Update the pie chart
 
                     // Hide loader after all logic and UI updates are done
                     HideLoader();
