@@ -691,14 +691,16 @@ namespace EmailValidatorApp
             var outputLines = new List<string>();
             outputLines.Add("Email,Reason");  // CSV header
 
+            // Values containing a comma are wrapped in quotes so the two-column layout holds, and
+            // quotes inside them are doubled. For example, a reason "Unexpected error: a, b" is
+            // written as "\"Unexpected error: a, b\"".
+            string Escape(string value) => value.Contains(",") ? $"\"{value.Replace("\"", "\"\"")}\"" : value;
+
             foreach (var pair in invalidEmails)
             {
                 // Escape commas and quotes if needed
-                string emailEscaped = pair.Key.Contains(",") ? $"\"{pair.Key.Replace("\"", "\"\"")}\"" : pair.Key;
-                // Values containing a comma are wrapped in quotes so the two-column layout holds,
-                // and quotes inside them are doubled. For example, a reason "Unexpected error: a,
-                // b" is written as "\"Unexpected error: a, b\"".
-                string reasonEscaped = pair.Value.Contains(",") ? $"\"{pair.Value.Replace("\"", "\"\"")}\"" : pair.Value;
+                string emailEscaped = Escape(pair.Key);
+                string reasonEscaped = Escape(pair.Value);
 
                 outputLines.Add($"{emailEscaped},{reasonEscaped}");
             }
